@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -314,10 +315,10 @@ namespace LogViewer
 				reader.Close();
 				// A reference to character 0 is not allowed in XML and would make XElement.Parse
 				// throw.
-				logContent = logContent.Replace("&#x0", "");
+				logContent = Regex.Replace(logContent, "&#x0+;", "");
 				log = XElement.Parse(logContent);
 			}
-			catch (FileNotFoundException)
+			catch (IOException)
 			{
 				return;
 			}
@@ -329,9 +330,9 @@ namespace LogViewer
 			// ItemsSource is this list and it raises no change events, so the view shows the new
 			// entries only after the Refresh below.
 			ListLogUI.Clear();
-			// Every child of the root must be an element carrying Level, Sender, Time and Message
+			// Every child element of the root must carry Level, Sender, Time and Message
 			// attributes.
-			foreach (XElement node in log.Nodes())
+			foreach (XElement node in log.Elements())
 			{
 				LogUI tempLog = new LogUI();
 				tempLog.Level = node.Attribute("Level").Value;
@@ -341,7 +342,7 @@ namespace LogViewer
 			  tempLog.HasAttach = "No";
 
         bool hasChild = false;
-				foreach (XElement child in node.Nodes())
+				foreach (XElement child in node.Elements())
 				{
 					hasChild = true;
 					tempLog.XAttach().Add(child);
