@@ -110,7 +110,7 @@ namespace LogViewer
         int[] spots = { 6, 9, 12, 15 };
         char[] spaces = { '-', ' ', ':', ':' };
 
-        string formattedTime = string.Copy(time);
+        string formattedTime = time;
 
         int i = 0;
         foreach(int spot in spots)
