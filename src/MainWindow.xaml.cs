@@ -142,8 +142,7 @@ namespace LogViewer
           // For "</log>" at offset 0 this colours offsets 2 to 4.
           int newLinePoint = logContentText.IndexOf("\r\n", start);
 					int endTagPoint = logContentText.IndexOf(">", start) - 1;
-					char tempEndChar = logContentText[endTagPoint];
-					if(tempEndChar.Equals('/'))
+					if(logContentText[endTagPoint].Equals('/'))
 						endTagPoint --;
           if (newLinePoint == -1)
             end = endTagPoint;
@@ -169,8 +168,7 @@ namespace LogViewer
 					int tempStart = start;
 					while (true)
 					{
-						char tempChar = logContentText[tempStart];
-						if (tempChar.Equals('\r'))
+						if (logContentText[tempStart].Equals('\r'))
 							break;
 						tempStart--;
 					}
@@ -227,9 +225,9 @@ namespace LogViewer
 		/// Level boxes combine with OR, and no box checked passes every level; the search must
 		/// match as well. Level matching is exact and case-sensitive.
 		/// </summary>
-		private bool passesFilter(object de)
+		private bool passesFilter(object item)
 		{
-			LogUI logUI = de as LogUI;
+			LogUI logUI = item as LogUI;
 
 			//Does it match the level selected?
 			bool matches = false;
@@ -252,7 +250,7 @@ namespace LogViewer
 
 			// The search is skipped when the level already failed, since the result is false
 			// either way.
-			if (!string.IsNullOrEmpty(searchString) && matches != false)
+			if (!string.IsNullOrEmpty(searchString) && matches)
 			{
         searchString = searchString.ToUpper();
         searchMatch = logUI.Time.ToUpper().Contains(searchString)          ||
@@ -337,7 +335,7 @@ namespace LogViewer
 				LogUI tempLog = new LogUI();
 				tempLog.Level = node.Attribute("Level").Value;
 				tempLog.Sender = node.Attribute("Sender").Value;
-				tempLog.Time = node.Attribute("Time").Value.ToString();
+				tempLog.Time = node.Attribute("Time").Value;
 				tempLog.Message = node.Attribute("Message").Value;
 			  tempLog.HasAttach = "No";
 
